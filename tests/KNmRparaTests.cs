@@ -14,11 +14,11 @@ namespace Tests
     public class ServerFixture : IDisposable
     {
         public readonly int Port = FreePort();
-        public ServiceHost Host;
+        private readonly ServiceHost host;
 
         public ServerFixture()
         {
-            Host = AppServer.Program.Host(Port);
+            host = AppServer.Program.Host(Port);
         }
 
         public static int FreePort()
@@ -32,7 +32,7 @@ namespace Tests
 
         public void Dispose()
         {
-            Host.Abort();
+            host.Abort();
         }
     }
 
