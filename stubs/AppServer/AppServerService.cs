@@ -168,8 +168,8 @@ namespace AppServer
         {
             Log("AS_ApplyUpdates", ProviderName, Delta);
             string[] lines = Convert.ToString(Delta).Split('\n');
-            string columns = lines[0].Replace('\t', ',');
-            string sql = "insert into " + ProviderName + " (" + columns + ") values (" + string.Join(",", columns.Split(',').Select(column => "?")) + ")";
+            string[] columns = lines[0].Split('\t');
+            string sql = "insert into " + ProviderName + " (" + string.Join(",", columns) + ") values (" + string.Join(",", columns.Select(column => "?")) + ")";
             List<string> errors = new List<string>();
             foreach (string row in lines.Skip(1))
             {
