@@ -619,12 +619,16 @@ namespace KNmRparaBD
 
         /// <summary>
         /// Records the endpoint values for later reconnects and replaces the current channel with a
-        /// new one. The previous channel object is simply dropped here.
+        /// new one. The previous channel is aborted first, since on a reconnect it has failed.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((System.ServiceModel.IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<ServiceReference.IKNmRparaWCF>(valueA, valueB).Channel;
 
         }
