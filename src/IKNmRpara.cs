@@ -14,7 +14,7 @@ namespace KNmRparaBD
     public interface IKNmRpara
     {
         #region Methods
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         System.Int32 Generic(System.Object pDataIN, out System.Object pDataOUT);

@@ -30,11 +30,11 @@ namespace KNmRparaBD
         private object g_data_out;
         private string g_Txterror;
         /// <summary>
-        /// The endpoint values from the last Set_Appserver call, replayed by InicializaServer to
+        /// The host and port from the last Set_Appserver call, replayed by InicializaServer to
         /// rebuild the channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
         /// <summary>
         /// Fixed user-facing text that replaces the exception message on timeouts and, in some
         /// methods, on communication errors.
@@ -607,7 +607,7 @@ namespace KNmRparaBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Only a result of 1 counts as a failed login. Because ProgramLogin swallows
             // communication errors and returns 0, a server that is still unreachable does not
             // throw here; the retried call then fails on its own.
@@ -621,15 +621,15 @@ namespace KNmRparaBD
         /// Records the endpoint values for later reconnects and replaces the current channel with a
         /// new one. The previous channel is aborted first, since on a reconnect it has failed.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
             {
                 ((System.ServiceModel.IClientChannel)com).Abort();
             }
-            com = new ServiceWrapper<ServiceReference.IKNmRparaWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmRparaWCF>(host, port).Channel;
 
         }
 #endregion
