@@ -58,11 +58,11 @@ namespace KNmRparaBD
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data == null)
                 {
-                    return System.DBNull.Value as object;
+                    return System.DBNull.Value;
                 }
                 else
                 {
-                    return data as object;
+                    return data;
                 }
             }
             catch (System.ServiceModel.FaultException e)
@@ -78,11 +78,11 @@ namespace KNmRparaBD
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data == null)
                 {
-                    return System.DBNull.Value as object;
+                    return System.DBNull.Value;
                 }
                 else
                 {
-                    return data as object;
+                    return data;
                 }
             }
             catch (System.TimeoutException)
@@ -91,11 +91,11 @@ namespace KNmRparaBD
                 object data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (data == null)
                 {
-                    return System.DBNull.Value as object;
+                    return System.DBNull.Value;
                 }
                 else
                 {
-                    return data as object;
+                    return data;
                 }
             }
             catch(System.Exception e)
@@ -120,7 +120,7 @@ namespace KNmRparaBD
                 Params = "";
             }
             object[] parametros;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 parametros = (object[])Params;
             }
@@ -136,7 +136,7 @@ namespace KNmRparaBD
                 // The caller's Params is overwritten with "" after every successful call, so
                 // values returned by the service in parametros never reach the client.
                 Params = "";
-                return data as object;
+                return data;
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -148,7 +148,7 @@ namespace KNmRparaBD
                 InicializaServer();
                 object data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return data as object;
+                return data;
 
             }
             catch (System.TimeoutException)
@@ -156,7 +156,7 @@ namespace KNmRparaBD
                 InicializaServer();
                 object data = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref parametros, ref OwnerData);
                 Params = "";
-                return data as object;
+                return data;
 
             }
             catch(System.Exception e)
@@ -184,7 +184,7 @@ namespace KNmRparaBD
 
             try
             {
-                return com.AS_DataRequest(ProviderName, parametros) as object;
+                return com.AS_DataRequest(ProviderName, parametros);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -194,7 +194,7 @@ namespace KNmRparaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, parametros) as object;
+                return com.AS_DataRequest(ProviderName, parametros);
 
             }
             catch (System.TimeoutException e)
@@ -213,7 +213,7 @@ namespace KNmRparaBD
         {
             try
             {
-                return com.AS_GetProviderNames() as object;
+                return com.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -223,7 +223,7 @@ namespace KNmRparaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetProviderNames() as object;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException e)
             {
@@ -241,7 +241,7 @@ namespace KNmRparaBD
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData) as object;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -251,7 +251,7 @@ namespace KNmRparaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_GetParams(ProviderName, ref OwnerData) as object;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException e)
             {
@@ -268,7 +268,7 @@ namespace KNmRparaBD
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData) as object;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -278,7 +278,7 @@ namespace KNmRparaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData) as object;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException e)
             {
@@ -337,13 +337,11 @@ namespace KNmRparaBD
                 // Stored before the cast and the call, so the payload is kept even when this login
                 // fails. A later reconnect replays whatever was passed here last.
                 g_data_in = p_data_in;
+                object[] auxOut;
                 // A non-array p_data_in throws InvalidCastException, which the last catch turns
                 // into a COMException.
-                object[] auxIn = (object[])p_data_in;
-                object[] auxOut;
-                int res;
-                res = com.ProgramLogin(auxIn, out auxOut, out p_txtError);
-                p_data_out = auxOut as object;
+                int res = com.ProgramLogin((object[])p_data_in, out auxOut, out p_txtError);
+                p_data_out = auxOut;
 
                 return res;
             }
@@ -391,7 +389,7 @@ namespace KNmRparaBD
                 object[] dataOut;
                 int intOut;
                 intOut = com.Generic(dataIn, out dataOut);
-                pDataOUT = dataOut as object;
+                pDataOUT = dataOut;
                 return intOut;
             }
             catch (System.ServiceModel.FaultException e)
@@ -475,9 +473,8 @@ namespace KNmRparaBD
         {
             try
             {
-                object[] auxArrPrograma = (object[])pArrPrograma;
                 object[] outData;
-                com.BuscarPathProgramaArreglo(auxArrPrograma, pStParams, pStTipUsua, pStCodUsua, out outData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out outData);
                 pDataOUT = outData;
             }
             catch (System.ServiceModel.FaultException e)
@@ -504,10 +501,7 @@ namespace KNmRparaBD
         {
             try
             {
-                object[] auxDataIn = (object[])pDataIN;
-                int res;
-                res = com.GenerarRMT(auxDataIn);
-                return res;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -533,8 +527,7 @@ namespace KNmRparaBD
         {
             try
             {
-                object[] auxDataIn = (object[])pDataIN;
-                com.AsignaEmpresa(auxDataIn);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -562,13 +555,11 @@ namespace KNmRparaBD
         /// </summary>
         public int EjecutarSQL(System.Object pDataIN, out System.Object pDataOUT, out System.String pStError)
         {
-            object[] auxDataIn;
             int res;
             object[] auxDataOut;
             try
             {
-                auxDataIn = (object[])pDataIN;
-                res = com.EjecutarSQL(auxDataIn, out auxDataOut, out pStError);
+                res = com.EjecutarSQL((object[])pDataIN, out auxDataOut, out pStError);
                 pDataOUT = auxDataOut;
                 return res;
             }
@@ -580,16 +571,14 @@ namespace KNmRparaBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                auxDataIn = (object[])pDataIN;
-                res = com.EjecutarSQL(auxDataIn, out auxDataOut, out pStError);
+                res = com.EjecutarSQL((object[])pDataIN, out auxDataOut, out pStError);
                 pDataOUT = auxDataOut;
                 return res;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                auxDataIn = (object[])pDataIN;
-                res = com.EjecutarSQL(auxDataIn, out auxDataOut, out pStError);
+                res = com.EjecutarSQL((object[])pDataIN, out auxDataOut, out pStError);
                 pDataOUT = auxDataOut;
                 return res;
             }
